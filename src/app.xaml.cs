@@ -7,5 +7,9 @@ namespace FalPTTool
     /// </summary>
     public partial class App : Application
     {
+        static App()
+        {
+            DispatcherHelper.Initialize();
+        }
     }
 }
