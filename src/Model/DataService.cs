@@ -144,18 +144,18 @@ namespace FalPTTool.Model
                 LogPrint(filePath + " is not exists");
                 return false;
             }
-            using (FileStream stream = new FileStream(filePath, FileMode.Append))
+            try
             {
-                try
+                using (FileStream stream = new FileStream(filePath, FileMode.Append))
                 {
                     byte[] bytes = FalPartition.GetBytes(FalPartitionTable);
                     stream.Write(bytes, 0, bytes.Length);
                     return true;
                 }
-                catch
-                {
-                    return false;
-                }
+            }
+            catch
+            {
+                return false;
             }
         }
         public bool LoadFile(string filePath)
@@ -167,7 +167,7 @@ namespace FalPTTool.Model
             }
             if (CheckIsTextFile(filePath))
             {
-                using (FileStream stream = new FileStream(filePath, FileMode.Open))
+                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
@@ -188,7 +188,7 @@ namespace FalPTTool.Model
             }
             else
             {
-                using (FileStream stream = new FileStream(filePath, FileMode.Open))
+                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
