@@ -51,10 +51,12 @@ namespace FalPTTool.Tests
             AssertTable(Loaded(path).FalPartitionTable);
         }
 
-        [Fact]
-        public void LoadsTableFromEndOfBootloaderImage()
+        [Theory]
+        [InlineData(1000)]
+        [InlineData(0)]
+        public void LoadsTableFromEndOfBootloaderImage(int prefixLength)
         {
-            DataService dataService = Loaded(Write(Prefix(1000).Concat(FalPartition.GetBytes(Table())).ToArray()));
+            DataService dataService = Loaded(Write(Prefix(prefixLength).Concat(FalPartition.GetBytes(Table())).ToArray()));
             AssertTable(dataService.FalPartitionTable);
             Assert.Contains("Load Bootloader", dataService.LogInfo);
         }

@@ -61,7 +61,7 @@ namespace FalPTTool.Model
         {
             List<FalPartition> falPartitionTable = new List<FalPartition>();
             FalPartition falPartition = new FalPartition();
-            for (int end = image.Length; falPartition.GetFalPartition(image.Skip(end - Size).Take(Size).ToArray()); end -= Size)
+            for (int end = image.Length; end >= Size && falPartition.GetFalPartition(image.Skip(end - Size).Take(Size).ToArray()); end -= Size)
             {
                 falPartitionTable.Insert(0, falPartition);
                 falPartition = new FalPartition();
