@@ -89,7 +89,7 @@ namespace FalPTTool.Model
                     else
                     {
                         FalPartition falPartitionTemp = new FalPartition();
-                        int falPartitionLength = 64;
+                        int falPartitionLength = FalPartition.Size;
                         // Files of 64 bytes or less are treated as new and wholly replaced by the
                         // table.
                         if (stream.Length > falPartitionLength)

@@ -13,7 +13,7 @@ namespace FalPTTool.Model
     public class FalPartition
     {
         private const uint MagicWord = 0x45503130;
-        private const int Size = 64;
+        public const int Size = 64;
         private const int NameSize = 24;
 
         public string Name { get; set; } = string.Empty;
